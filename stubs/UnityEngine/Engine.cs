@@ -52,10 +52,8 @@ public class GameObject : Object
     public void SendMessage(string methodName, object value = null) =>
         components.OfType<MonoBehaviour>().ToList().ForEach(script => Host.Call(script, methodName, value));
 
-    // Adds a copy of the component.
     Component Add(Component component)
     {
-        component = (Component)component.MemberwiseClone();
         component.gameObject = this;
         components.Add(component);
         return component;
@@ -67,7 +65,7 @@ public class GameObject : Object
         GameObject copy = new GameObject(name) { tag = tag, activeSelf = activeSelf };
         copy.transform.parent = parent;
         copy.transform.localPosition = position;
-        components.ForEach(c => copy.Add(c));
+        components.ForEach(c => copy.Add((Component)c.MemberwiseClone()));
         Children.ForEach(child => child.Copy(copy.transform, child.transform.localPosition));
         return copy;
     }
@@ -136,13 +134,14 @@ public static class Host
         Array.ForEach(scripts, script => Call(script, "Update"));
         foreach ((MonoBehaviour owner, IEnumerator steps) routine in routines.ToList())
         {
-            if (routine.owner.Dead || routine.owner.gameObject.activeInHierarchy && !(routine.steps.Current is WaitForSeconds delay && (delay.seconds -= Time.deltaTime) > 1e-4f))
+            if (routine.owner.Dead)
             {
                 routines.Remove(routine);
-                if (!routine.owner.Dead)
-                {
-                    Resume(routine);
-                }
+            }
+            else if (routine.owner.gameObject.activeInHierarchy && !(routine.steps.Current is WaitForSeconds delay && (delay.seconds -= Time.deltaTime) > 1e-4f))
+            {
+                routines.Remove(routine);
+                Resume(routine);
             }
         }
         Physics2D.Step();
