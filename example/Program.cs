@@ -1,5 +1,5 @@
 // The start, the host's part: builds scene 0 (what its scene file would hold), runs frames of 1/60 s and plays
-// typed lines until the input ends or the game quits. The tests play through Game too.
+// typed lines until the input ends or the game quits.
 using System;
 using System.Globalization;
 using System.Linq;

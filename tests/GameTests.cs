@@ -6,7 +6,6 @@ using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test plays a new game through the start's scene and typed lines, and reads the screens it prints.
 public class GameTests
 {
     public GameTests() => Game.New();
@@ -95,6 +94,13 @@ public class GameTests
         float x = GameObject.Find("Background0").transform.position.x;
         Assert.Equal(Obstacles(screen), Obstacles(Play("wait 4")));
         Assert.Equal(x, GameObject.Find("Background0").transform.position.x);
+    }
+
+    [Fact]
+    public void AHitShowsGameOverWhenTheLeaderboardCannotBeRead()
+    {
+        Players.Child("p").SetRawJsonValueAsync("{\"score\":\"high\"}");
+        Assert.Contains("shown: UIPanel UIGameOver ButtonMusic", HitByBird());
     }
 
     [Fact]

@@ -20,8 +20,8 @@ public class Object
     public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => original.Copy(null, position);
     public static void Destroy(Object obj) => (obj as GameObject)?.Kill();
     public static void DontDestroyOnLoad(Object target) => ((GameObject)target).kept = true;
-    public static T FindObjectOfType<T>() where T : Component => FindObjectsOfType<T>().FirstOrDefault();
-    public static T[] FindObjectsOfType<T>() where T : Component =>
+    public static T FindObjectOfType<T>() => FindObjectsOfType<T>().FirstOrDefault();
+    public static T[] FindObjectsOfType<T>() =>
         GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 }
 
@@ -149,7 +149,6 @@ public static class Host
         Input.up.Clear();
     }
 
-    // Starts over, for a new game.
     public static void Reset()
     {
         GameObject.all.ToList().ForEach(g => g.Kill());

@@ -39,7 +39,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        // The start's scene builder.
         public static Action<int> builder;
         static Scene active;
 

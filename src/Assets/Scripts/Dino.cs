@@ -153,7 +153,17 @@ public class Dino : MonoBehaviour
                 cactus.speed = 0f;
             }
 
-            if (await CheckAndDisplayUI())
+            bool isHighScore = false;
+            try
+            {
+                isHighScore = await CheckAndDisplayUI();
+            }
+            catch
+            {
+                // An unreadable leaderboard ends the run on the game-over panel.
+            }
+
+            if (isHighScore)
             {
                 UIHighScore.SetActive(true);
             }
