@@ -188,7 +188,6 @@ public class Dino : MonoBehaviour
     IEnumerator IncreaseScoreWithDelay()
     {
         yield return new WaitForSeconds(0.5f);
-        Data data = FindObjectOfType<Data>();
         data.score++;
         musicPoint.Play();
         isScoreIncreased = false;
